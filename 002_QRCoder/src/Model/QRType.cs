@@ -1,0 +1,10 @@
+namespace QRCoder.Model
+{
+    public enum QRType
+    {
+        Text,
+        Url,
+        Phone,
+        Email
+    }
+}
