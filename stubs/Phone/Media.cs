@@ -66,7 +66,8 @@ namespace System.Windows.Media.Imaging
             set
             {
                 uriSource = value;
-                var path = Path.Combine(AppContext.BaseDirectory, value.OriginalString.TrimStart('/', '\\').Replace('\\', '/'));
+                var folder = Path.GetDirectoryName(Application.Current?.GetType().Assembly.Location);
+                var path = Path.Combine(string.IsNullOrEmpty(folder) ? AppContext.BaseDirectory : folder, value.OriginalString.TrimStart('/', '\\').Replace('\\', '/'));
                 if (File.Exists(path))
                 {
                     var header = new byte[24];

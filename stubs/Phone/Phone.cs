@@ -55,7 +55,8 @@ namespace PhoneStandIn
         public static IChooser PendingChooser { get; internal set; }
 
         /// <summary>
-        /// Raised with what a task opens (the web browser, the marketplace) and its target.
+        /// Raised with what the phone does for the app (a task it opens, a picture it saves) and
+        /// its target.
         /// </summary>
         public static event Action<string, string> Opened;
 
@@ -67,7 +68,7 @@ namespace PhoneStandIn
             }
             else
             {
-                Console.WriteLine("[phone opens " + what + ": " + target + "]");
+                Console.WriteLine("[phone] " + what + ": " + target);
             }
         }
 
@@ -490,7 +491,7 @@ namespace Microsoft.Phone.Tasks
         public void Show()
         {
             Device.PendingChooser = this;
-            Device.Open("chooser", Kind);
+            Device.Open("chooser", Kind + " (answer: contact NAME VALUE, or contact cancel)");
         }
 
         public void Answer(string name, string value)
@@ -697,6 +698,7 @@ namespace Microsoft.Xna.Framework.Media
                 path = Path.Combine(folder, name + " (" + n + ").jpg");
             }
             File.WriteAllBytes(path, imageBuffer);
+            Device.Open("picture saved", path);
             return path;
         }
     }

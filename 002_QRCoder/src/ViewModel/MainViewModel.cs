@@ -67,9 +67,9 @@ namespace QRCoder.ViewModel
         {
             get
             {
-                // Created on first access from a fresh unsaved code; only Text starts Active,
-                // matching its pivot position.
-                return _text ?? (_text = new QrViewModel(_model.CreateCode(QRType.Text)) { Saved = false, Active = true });
+                // Created on first access from a fresh unsaved code; only SelectedPivotIndex makes
+                // it Active.
+                return _text ?? (_text = new QrViewModel(_model.CreateCode(QRType.Text)) { Saved = false });
             }
             private set
             {

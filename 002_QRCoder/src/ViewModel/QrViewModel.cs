@@ -52,7 +52,7 @@ namespace QRCoder.ViewModel
             }
         }
 
-        public string LongTileText
+        public virtual string LongTileText
         {
             get
             {

@@ -42,10 +42,7 @@ namespace QRCoder.ViewModel
             }
         }
 
-        /// <summary>
-        /// Hides the base member instead of overriding it, so base-class callers still see "Text".
-        /// </summary>
-        public string ShortTileText
+        public override string ShortTileText
         {
             get
             {
@@ -53,7 +50,7 @@ namespace QRCoder.ViewModel
             }
         }
 
-        public string LongTileText
+        public override string LongTileText
         {
             get
             {

@@ -43,11 +43,7 @@ namespace QRCoder.ViewModel
             }
         }
 
-        /// <summary>
-        /// Hides the base property rather than overriding it, so calls made through QrViewModel,
-        /// such as Hub, still get "Text".
-        /// </summary>
-        public string ShortTileText
+        public override string ShortTileText
         {
             get
             {
@@ -55,7 +51,7 @@ namespace QRCoder.ViewModel
             }
         }
 
-        public string LongTileText
+        public override string LongTileText
         {
             get
             {
