@@ -330,7 +330,12 @@ namespace MelteRa
                     return;
                 }
                 //解析response自定义header，为mAdSettingsInfo赋值。开始加载广告
+                StorageUtil.UpdateAdSettings(mAdSettingsInfo);
                 SetAd();
+            }
+            catch (WebException)
+            {
+                SetAdWhenServerDown();
             }
             catch (Exception)
             {

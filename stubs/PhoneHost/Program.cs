@@ -50,6 +50,12 @@ internal static class Program
             {
                 break;
             }
+            if (line.StartsWith("wait "))
+            {
+                // The app goes on working on its UI thread meanwhile.
+                Thread.Sleep(TimeSpan.FromSeconds(double.Parse(line.Substring(5))));
+                continue;
+            }
             try
             {
                 Dispatcher.UI.Invoke(() => Run(line.Trim()));
@@ -146,9 +152,6 @@ internal static class Program
                 {
                     Console.WriteLine("(nothing to close)");
                 }
-                break;
-            case "wait":
-                Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest)));
                 break;
             default:
                 Console.WriteLine(Help);

@@ -1,0 +1,13 @@
+using System.Windows;
+using Microsoft.Phone.Controls;
+
+namespace MelteRa.Example
+{
+    public class App : Application
+    {
+        public App()
+        {
+            RootVisual = new PhoneApplicationFrame();
+        }
+    }
+}
