@@ -26,7 +26,7 @@ namespace Tests
             typeof(QRCoder.App).GetField("viewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             if (Directory.Exists(DataDirectory))
             {

@@ -84,7 +84,8 @@ public sealed class AdServer
             switch (request.Path.Value)
             {
                 case "/getad.php":
-                    line = GetAd(context.Response, site, unit, request.Path + request.QueryString.Value, query["after"], out body);
+                    line = GetAd(context.Response, site, unit, request.Path + request.QueryString.Value, query["after"], out body)
+                        .Replace(" ->", (query["keys"].Count > 0 ? " keys=" + query["keys"] : string.Empty) + " ->");
                     break;
                 case "/userinfo.php" when query["type"] == "au_start":
                     counts["au_start"]++;
