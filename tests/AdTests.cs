@@ -79,13 +79,17 @@ namespace Tests
             Assert.Fail("no " + expected + "; server: " + string.Join("\n", server.Lines));
         }
 
-        private int Requests(string start)
+        /// <summary>
+        /// Waits a while for the server to have had that many requests of this start.
+        /// </summary>
+        private void Requests(int expected, string start)
         {
-            Thread.Sleep(300);
-            lock (server)
+            var count = 0;
+            for (var i = 0; i < 50 && (count = server.Lines.Count(l => l.StartsWith(start))) != expected; i++)
             {
-                return server.Lines.ToList().Count(l => l.StartsWith(start));
+                Thread.Sleep(100);
             }
+            Assert.Equal(expected, count);
         }
 
         private UIElement Ad(JaltaVelView view)
@@ -102,8 +106,8 @@ namespace Tests
 
             Expect("success Html");
 
-            Assert.Equal(2, Requests("getad unit=demo keys=news,sport -> ad demo-0 html"));
-            Assert.Equal(1, Requests("imp unit=demo ad=0"));
+            Requests(2, "getad unit=demo keys=news,sport -> ad demo-0 html");
+            Requests(1, "imp unit=demo ad=0");
             var browser = (WebBrowser)Ad(view);
             Assert.Equal(Visibility.Visible, browser.Visibility);
             Assert.Equal(320, view.LayoutRoot.Width);
@@ -130,7 +134,7 @@ namespace Tests
             Show("");
 
             Expect("failure None");
-            Assert.Equal(0, Requests("getad"));
+            Requests(0, "getad");
         }
 
         [Fact]
@@ -139,9 +143,9 @@ namespace Tests
             Show("empty");
 
             Expect("failure None");
-            Assert.Equal(1, Requests("getad unit=empty"));
+            Requests(1, "getad unit=empty");
             Expect("failure None", 8);
-            Assert.Equal(2, Requests("getad unit=empty"));
+            Requests(2, "getad unit=empty");
         }
 
         [Fact]
@@ -151,7 +155,7 @@ namespace Tests
 
             Expect("failure SmartAd");
             Expect("success Html");
-            Assert.Equal(2, Requests("getad unit=failover (fail url) -> ad failover-1 html"));
+            Requests(2, "getad unit=failover (fail url) -> ad failover-1 html");
         }
 
         [Fact]
@@ -164,7 +168,7 @@ namespace Tests
                 Expect("failure SmartAd");
             }
             Thread.Sleep(1500);
-            Assert.Equal(10, Requests("getad unit=broken"));
+            Requests(10, "getad unit=broken");
         }
 
         [Fact]
@@ -187,7 +191,7 @@ namespace Tests
             Dispatcher.UI.Invoke(() => ((WebBrowser)Ad(view)).FollowLink(0));
             Expect("click Html");
             Expect("marketplace 6a1b2c3d-4e5f-4a0b-9c8d-7e6f5a4b3c2d");
-            Assert.Equal(1, Requests("click unit=demo ad=0"));
+            Requests(1, "click unit=demo ad=0");
 
             view = Show("failover");
             Expect("success Html");
@@ -208,7 +212,7 @@ namespace Tests
             Expect("closed SmartAd");
 
             Expect("success SmartAd");
-            Assert.Equal(2, Requests("getad unit=smartmad"));
+            Requests(2, "getad unit=smartmad");
         }
 
         [Fact]
@@ -223,7 +227,7 @@ namespace Tests
             Expect("close button");
             Assert.Empty(view.X_AdsContainer.Children);
             Thread.Sleep(6000);
-            Assert.Equal(1, Requests("getad unit=refresh"));
+            Requests(1, "getad unit=refresh");
         }
 
         [Fact]
@@ -238,9 +242,9 @@ namespace Tests
             Show("demo");
             Expect("success SmartAd");
 
-            Assert.Equal(1, Requests("app end unit=demo sid=" + sid + " imps=1 clicks=1"));
-            Assert.Equal(1, Requests("day unit=demo"));
-            Assert.Equal(1, Requests("app unit=demo"));
+            Requests(1, "app end unit=demo sid=" + sid + " imps=1 clicks=1");
+            Requests(1, "day unit=demo");
+            Requests(1, "app unit=demo");
         }
 
         [Fact]

@@ -30,10 +30,21 @@ public sealed class AdServer
         retry = root.GetProperty("retry").GetInt32();
     }
 
+    private readonly List<string> lines = new List<string>();
+
     /// <summary>
-    /// Each request as its console line.
+    /// Each request so far, as its console line.
     /// </summary>
-    public List<string> Lines { get; } = new List<string>();
+    public List<string> Lines
+    {
+        get
+        {
+            lock (counts)
+            {
+                return lines.ToList();
+            }
+        }
+    }
 
     public int Port { get; private set; }
 
@@ -108,7 +119,7 @@ public sealed class AdServer
                     break;
             }
             line += " | " + string.Join(" ", Kinds.Select(k => k + "=" + counts[k]));
-            Lines.Add(line);
+            lines.Add(line);
             Console.WriteLine(line);
         }
         if (body != null)
