@@ -297,7 +297,6 @@ namespace System.Windows.Controls.Primitives
 
     public class ToggleButton : ButtonBase
     {
-        public bool? IsChecked { get; set; } = false;
     }
 
     public class Popup : FrameworkElement

@@ -80,11 +80,6 @@ namespace System.Windows.Media.Imaging
                 }
             }
         }
-
-        public override string ToString()
-        {
-            return uriSource?.OriginalString;
-        }
     }
 
     /// <summary>

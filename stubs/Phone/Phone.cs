@@ -289,7 +289,6 @@ namespace Microsoft.Phone.Shell
     {
         public IList Buttons { get; } = new List<object>();
         public IList MenuItems { get; } = new List<object>();
-        public bool IsVisible { get; set; } = true;
     }
 
     public class ApplicationBarMenuItem
@@ -324,10 +323,7 @@ namespace Microsoft.Phone.Shell
     public class StandardTileData : ShellTileData
     {
         public Uri BackgroundImage { get; set; }
-        public string BackTitle { get; set; }
         public string BackContent { get; set; }
-        public Uri BackBackgroundImage { get; set; }
-        public int? Count { get; set; }
     }
 
     /// <summary>
@@ -464,7 +460,6 @@ namespace Microsoft.Phone.Tasks
     public class TaskEventArgs : EventArgs
     {
         public TaskResult TaskResult { get; set; }
-        public Exception Error { get; set; }
     }
 
     public class PhoneNumberResult : TaskEventArgs

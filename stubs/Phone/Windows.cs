@@ -261,7 +261,6 @@ namespace System.Windows
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
-        public object Tag { get; set; }
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
 
         public double ActualWidth
