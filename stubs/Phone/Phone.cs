@@ -404,10 +404,6 @@ namespace Microsoft.Phone.Shell
     {
     }
 
-    public class ActivatedEventArgs : EventArgs
-    {
-    }
-
     public class DeactivatedEventArgs : EventArgs
     {
     }
@@ -426,7 +422,6 @@ namespace Microsoft.Phone.Shell
         public static PhoneApplicationService Current { get; private set; }
 
         public event EventHandler<LaunchingEventArgs> Launching;
-        public event EventHandler<ActivatedEventArgs> Activated;
         public event EventHandler<DeactivatedEventArgs> Deactivated;
         public event EventHandler<ClosingEventArgs> Closing;
 
