@@ -156,6 +156,11 @@ namespace Tests
             Expect("failure SmartAd");
             Expect("success Html");
             Requests(2, "getad unit=failover (fail url) -> ad failover-1 html");
+
+            Show("nofallback");
+            Expect("failure SmartAd");
+            Expect("failure SmartAd", 8);
+            Requests(2, "getad unit=nofallback");
         }
 
         [Fact]
@@ -180,6 +185,20 @@ namespace Tests
             Expect("success Html", 8);
 
             Assert.IsType<WebBrowser>(Ad(view));
+        }
+
+        [Fact]
+        public void HiddenBannerPausesItsRefreshUntilShownAgain()
+        {
+            var view = Show("refresh");
+            Expect("success SmartAd");
+
+            Dispatcher.UI.Invoke(() => app.RootVisual = null);
+            Thread.Sleep(6000);
+            Requests(1, "getad unit=refresh");
+
+            Dispatcher.UI.Invoke(() => app.RootVisual = view);
+            Expect("success Html", 8);
         }
 
         [Fact]

@@ -28,8 +28,7 @@ namespace MelteRa
         {
             get
             {
-                // The lazy load runs once, but if InitDeviceInfo threw part way, the object stays
-                // partly filled and is never retried.
+                // The lazy load runs once; a device id that cannot be read leaves only the id empty.
                 if (_DeviceInfo == null)
                 {
                     InitDeviceInfo();
@@ -48,11 +47,17 @@ namespace MelteRa
 
                     _DeviceInfo.Manufacturer = DeviceStatus.DeviceManufacturer;//制造商名称
                     _DeviceInfo.DeviceName = DeviceStatus.DeviceName;//设备名
-                    // The unique id is sent Base64-encoded as the uuid query value in every ad and
-                    // report URL.
-                    byte[] deviceId = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
+                    // The unique id is sent Base64-encoded, and escaped for the query, as the uuid
+                    // value in every ad and report URL. Without an id the rest is still filled.
+                    try
+                    {
+                        byte[] deviceId = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
 
-                    _DeviceInfo.DeviceUniqueId = System.Convert.ToBase64String(deviceId);
+                        _DeviceInfo.DeviceUniqueId = Uri.EscapeDataString(System.Convert.ToBase64String(deviceId));
+                    }
+                    catch (Exception)
+                    {
+                    }
                     _DeviceInfo.DeviceFirmwareVersion = DeviceStatus.DeviceFirmwareVersion;//系统软件固件版本
                     _DeviceInfo.DeviceHardwareVersion = DeviceStatus.DeviceHardwareVersion;//系统硬件固件版本
                     _DeviceInfo.DeviceTotalMemory = DeviceStatus.DeviceTotalMemory;//设备总RAM大小
@@ -207,17 +212,17 @@ namespace MelteRa
             }
 
             String style = settingsInfo.Style;
-            // Width is read up to a comma first. When that gives an empty string, it is read again
-            // up to the closing brace, for when width is the last property.
+            // Width is read up to a comma first. When that gives an empty string or runs past a
+            // closing brace, it is read again up to the brace, for when width is the last property.
             String width = GetStyleProperty(style, "width", 2, ',') ?? "480";
-            if (String.IsNullOrEmpty(width))
+            if (String.IsNullOrEmpty(width) || width.Contains("}"))
             {
                 width = GetStyleProperty(style, "width", 2, '}') ?? "480";
             }
             // Height is read up to the brace first and up to a comma second, the reverse of width,
             // because height usually comes last.
             String height = GetStyleProperty(style, "height", 2, '}') ?? "80";
-            if (String.IsNullOrEmpty(height))
+            if (String.IsNullOrEmpty(height) || height.Contains(","))
             {
                 height = GetStyleProperty(style, "height", 2, ',') ?? "480";
             }
@@ -379,16 +384,16 @@ namespace MelteRa
 
         internal static String FormAdStatAppEndUrl(String unitId, String sid, int imps, int clicks)
         {
-            // The time zone and time go into the URL unescaped; both are local-format display
-            // strings that can contain spaces and other reserved characters.
+            // The time zone and time are local-format display strings that can contain spaces and
+            // other reserved characters, so both are escaped for the query.
             String timezone = TimeZoneInfo.Local.DisplayName;  //时区
             String time, url;
             DateTime now = DateTime.Now;
             time = now.ToString();//当前时间
             url = ConstantStr.GH_WebSite_Url + "userinfo.php?type=au_end&client=3&ghver=" + ConstantStr.GH_SDK_Version
                 + "&unit_id=" + unitId + "&uuid=" + mDeviceInfo.DeviceUniqueId + "&sid=" + sid +
-                "&imps=" + imps + "&clicks=" + clicks + "&timezone=" + timezone + "&time="
-                + time;
+                "&imps=" + imps + "&clicks=" + clicks + "&timezone=" + Uri.EscapeDataString(timezone) + "&time="
+                + Uri.EscapeDataString(time);
             return url;
         }
     }

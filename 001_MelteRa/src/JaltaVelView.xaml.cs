@@ -158,6 +158,8 @@ namespace MelteRa
         /// <param name="e"></param>
         void JaltaVelView_Unloaded(object sender, RoutedEventArgs e)
         {
+            // The refresh is paused while the control is not shown; Loaded starts it again.
+            if (mIsTimerOn) mReloadAdTimer.Change(Timeout.Infinite, Timeout.Infinite);
             SendAppEndInfo();
         }
 
@@ -176,6 +178,10 @@ namespace MelteRa
                 _HasLoaded = true;
                 GetAd();
                 GetStatAppOpenId();
+            }
+            else if (mIsTimerOn)
+            {
+                StartTimer();
             }
         }
 
@@ -299,6 +305,7 @@ namespace MelteRa
         /// <param name="result"></param>
         private void GetAdCallback(IAsyncResult result)
         {
+            WebResponse res = null;
             try
             {
                 // Both flags are reset for each response, so success and failure handling are
@@ -307,7 +314,7 @@ namespace MelteRa
                 mIsAdSuccessHandled = false;
 
                 //获取response对象
-                WebResponse res = (result.AsyncState as HttpWebRequest).EndGetResponse(result);
+                res = (result.AsyncState as HttpWebRequest).EndGetResponse(result);
                 mAdSettingsInfo = CommonUtil.GetAdSettingsInfo(res.Headers);
                 SendStatInfo(mAdSettingsInfo);
 
@@ -349,6 +356,10 @@ namespace MelteRa
 
                 StartTimer();
             }
+            finally
+            {
+                if (res != null) res.Close();
+            }
         }
 
         /// <summary>
@@ -379,12 +390,10 @@ namespace MelteRa
                     catch { }
                 });
             }
-            else//加载Html广告
+            else if (NetworkInterface.NetworkInterfaceType != NetworkInterfaceType.None)//加载Html广告
             {
-                // With no network an HTML ad is not started, and the timer below is not set
-                // either, so no refresh follows from this response.
-                if (NetworkInterface.NetworkInterfaceType == NetworkInterfaceType.None) return;
-
+                // With no network an HTML ad is not started; the timer below is still set, so the
+                // next tick asks again.
                 Dispatcher.BeginInvoke(() =>
                 {
                     try
@@ -840,9 +849,10 @@ namespace MelteRa
             // goes through AdFailureEvent, which restarts the cycle.
             StopTimer();
 
-            // After a no-ad answer or a parse error there is no adapter to judge, so the next tick
-            // simply asks again and clears the flag.
-            if (mIsPreviousTypeNoAd)
+            // After a no-ad answer or a parse error there is no adapter to judge, and after a
+            // failure already handled nothing is left to follow, so the next tick simply asks again
+            // and clears the flag.
+            if (mIsPreviousTypeNoAd || mIsFailureHandled)
             {
                 GetAd();
                 mIsPreviousTypeNoAd = false;
@@ -972,7 +982,7 @@ namespace MelteRa
         /// </summary>
         internal void CloseInAppExplorer()
         {
-            X_CloseBtnPop.IsOpen = false;
+            X_ExplorerPop.IsOpen = false;
         }
         #endregion
 

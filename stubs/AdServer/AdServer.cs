@@ -163,7 +163,10 @@ public sealed class AdServer
         response.Headers["G-Refresh"] = "{\"refresh_type\":" + (refresh > 0 ? 1 : 0) + ",\"time\":" + refresh + "}";
         response.Headers["G-ImpUrl"] = track + "imp";
         response.Headers["G-ClkUrl"] = track + "click";
-        response.Headers["G-FailUrl"] = site + "getad.php?unit_id=" + Uri.EscapeDataString(unit) + "&after=" + index;
+        if (!ad.TryGetProperty("failurl", out var failUrl) || failUrl.GetBoolean())
+        {
+            response.Headers["G-FailUrl"] = site + "getad.php?unit_id=" + Uri.EscapeDataString(unit) + "&after=" + index;
+        }
         response.Headers["G-AdID"] = unit + "-" + index;
         response.Headers["G-AdUpdateTime"] = "2012-04-01 00:00:00";
         response.Headers["G-DayActivityUrl"] = track + "day";

@@ -94,8 +94,8 @@ namespace MelteRa.Adapters
                 {
                 }
 
-                //开启Debug模式
-                airADView.EnabledDebug = true;
+                //按服务器设置开启Debug模式
+                airADView.EnabledDebug = IsDebugMode;
                 //设置广告刷新模式为自动刷新
                 airADView.AirADRefreshMode = RefreshMode.Auto;
                

@@ -58,7 +58,7 @@ namespace MelteRa.Adapters
             // before the response string replaces its content.
             GetAdView();//初始化ad
 
-            // An empty response adds nothing to the container and reports no failure.
+            // An empty response adds nothing to the container and is reported as a failure.
             if (adResponse.Length > 0)
             {
                 try
@@ -70,6 +70,10 @@ namespace MelteRa.Adapters
                 {
                     AdFailure();
                 }
+            }
+            else
+            {
+                AdFailure();
             }
         }
 
