@@ -65,9 +65,10 @@ namespace Tests
             Bar("保存").Tap();
         }
 
-        private void Restart()
+        private void Restart(Action whileClosed = null)
         {
             PhoneApplicationService.Current.Close();
+            whileClosed?.Invoke();
             typeof(App).GetField("viewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             GalaSoft.MvvmLight.Messaging.Messenger.Reset();
             page = ViewTests.Start();
@@ -82,6 +83,9 @@ namespace Tests
 
             Assert.Equal("example.org/a", page.Url.Text);
             Assert.Equal("http://example.org/a", Code(urlPage));
+
+            page.Url.Type("https://example.org/b");
+            Assert.Equal("https://example.org/b", Code(urlPage));
         }
 
         [Theory]
@@ -218,6 +222,16 @@ namespace Tests
             Restart();
 
             Assert.Equal("lasting", History().Single()[1]);
+
+            Restart(() =>
+            {
+                using (var iso = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
+                using (var file = iso.OpenFile("QRCodes.xml", FileMode.Open))
+                {
+                    file.SetLength(file.Length / 2);
+                }
+            });
+            Assert.Empty(History());
         }
 
         [Fact]

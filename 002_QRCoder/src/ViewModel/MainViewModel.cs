@@ -25,7 +25,7 @@ namespace QRCoder.ViewModel
 
         /// <summary>
         /// Reads the saved history from isolated storage, or starts an empty model when no file
-        /// exists yet.
+        /// exists yet or it cannot be read.
         /// </summary>
         public void LoadData()
         {
@@ -37,8 +37,14 @@ namespace QRCoder.ViewModel
                 {
                     using (var isoStream = iso.OpenFile("QRCodes.xml", FileMode.OpenOrCreate))
                     {
-                        // A file that fails to deserialize throws here and leaves _model unset.
-                        _model = (Model.Model)ss.Deserialize(isoStream);
+                        try
+                        {
+                            _model = (Model.Model)ss.Deserialize(isoStream);
+                        }
+                        catch (Exception)
+                        {
+                            _model = new Model.Model();
+                        }
                     }
                 }
                 else

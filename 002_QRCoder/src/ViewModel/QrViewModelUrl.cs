@@ -10,6 +10,11 @@ namespace QRCoder.ViewModel
             {
                 if (!string.IsNullOrWhiteSpace(_code.QrText))
                 {
+                    // An address that already names its scheme, such as https://, is kept as it is.
+                    if (System.Text.RegularExpressions.Regex.IsMatch(_code.QrText, "^[a-zA-Z][a-zA-Z0-9+.-]*://"))
+                    {
+                        return QrGenerator.Generate(_code.QrText);
+                    }
                     return QrGenerator.Generate("http://" + _code.QrText);
                 }
                 return null;
