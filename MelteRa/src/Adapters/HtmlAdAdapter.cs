@@ -21,11 +21,8 @@ namespace MelteRa.Adapters
         internal override UIElement GetAdView()
         {
             mIsGetAdFromServer = true;
-            // The local variable shadows the field; both are pointed at the same browser on the
-            // next lines.
-            var mWebBrowser = new WebBrowser();
+            mWebBrowser = new WebBrowser();
             AdView = mWebBrowser;
-            this.mWebBrowser = mWebBrowser;
             // Stays hidden until the page calls window.external.notify, which ScriptNotify treats
             // as a successful load.
             mWebBrowser.Visibility = Visibility.Collapsed;
