@@ -917,11 +917,11 @@ namespace MelteRa
             if (mIsTimerOn) StopTimer();
 
             mIsTimerOn = true;
-            // The timer is one-shot (period -1) and fires on a thread-pool thread, so TimerTick
+            // The timer is one-shot (no period) and fires on a thread-pool thread, so TimerTick
             // and whatever it calls run off the UI thread; a new Timer is built on each start
             // rather than rescheduling the old one. With mRefreshTime 30 the tick fires after
             // 30000 ms.
-            mReloadAdTimer = new Timer(TimerDelegate, null, mRefreshTime * 1000, -1);
+            mReloadAdTimer = new Timer(TimerDelegate, null, mRefreshTime * 1000, Timeout.Infinite);
         }
 
         /// <summary>
