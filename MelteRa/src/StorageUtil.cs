@@ -144,8 +144,8 @@ namespace MelteRa
                 AdSettingsUpdateNumCount++;
                 var curNum = CommonUtil.GHSettingsInfo.Num;//从GHS中获取当前的热缓存文件
                 string path = FormatAdSettingsFilePath(curNum);
-                string json = ConvertAdSettingsToJson(adSettingsInfo);
-                UpdateStorageFileInfo(path, json);
+                string settingsStr = ConvertAdSettingsToStr(adSettingsInfo);
+                UpdateStorageFileInfo(path, settingsStr);
                 // Moves to the next slot only after this one has been written.
                 AddGHSettingsNum();
 
@@ -258,7 +258,7 @@ namespace MelteRa
             return sb.ToString();
         }
 
-        static string ConvertAdSettingsToJson(AdSettingsInfo info)
+        static string ConvertAdSettingsToStr(AdSettingsInfo info)
         {
             StringBuilder sb = new StringBuilder();
             SBAppend(sb, "AdID", info.AdID);
