@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Messaging;
 using QRCoder.Model;
 using Polenter.Serialization;
 using System.IO.IsolatedStorage;
-using QrText = QRCoder.Model;
 using System.IO;
 
 namespace QRCoder.ViewModel
@@ -142,7 +141,7 @@ namespace QRCoder.ViewModel
                 // _model is excluded from serialization, so loaded codes must be re-linked before
                 // they can save or delete themselves.
                 code._model = _model;
-                if (code.Type == QrText.QRType.Text)
+                if (code.Type == QRType.Text)
                 {
                     // Replacing the view model leaves the old one registered with the messenger,
                     // but it stops acting once it is no longer Active.
@@ -150,19 +149,19 @@ namespace QRCoder.ViewModel
                     SelectedPivotIndex = 1;
                     this.RaisePropertyChanged("Text");
                 }
-                if (code.Type == QrText.QRType.Url)
+                if (code.Type == QRType.Url)
                 {
                     Url = new QrViewModelUrl(code) { Saved = true };
                     SelectedPivotIndex = 2;
                     this.RaisePropertyChanged("Url");
                 }
-                if (code.Type == QrText.QRType.Phone)
+                if (code.Type == QRType.Phone)
                 {
                     Phone = new QrViewModelPhone(code) { Saved = true, ShowSelector = false };
                     SelectedPivotIndex = 3;
                     this.RaisePropertyChanged("Phone");
                 }
-                if (code.Type == QrText.QRType.Email)
+                if (code.Type == QRType.Email)
                 {
                     Email = new QrViewModelEmail(code) { Saved = true, ShowSelector = false };
                     SelectedPivotIndex = 4;

@@ -1,5 +1,4 @@
 using System;
-using QR = QRCoder.Model;
 using System.Windows.Input;
 using System.Windows;
 using System.IO;
