@@ -17,7 +17,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The banner's jobs, as an app shows it, against the ad-server stand-in as the HTTP proxy.
+    /// What the banner does, as an app shows it, against the ad-server stand-in as the HTTP proxy.
     /// </summary>
     public class AdTests : PhoneTest
     {

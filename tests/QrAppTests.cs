@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The QR app's jobs, through MainPage as the phone opens it; the test plays the person.
+    /// What the QR app does, through MainPage as the phone opens it; the test plays the person.
     /// </summary>
     public class QrAppTests : PhoneTest
     {
