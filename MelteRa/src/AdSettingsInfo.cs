@@ -78,7 +78,7 @@ namespace MelteRa
         internal readonly static String GH_SettingsInfo = "GH_SettingsInfo";
 
         /// <summary>
-        /// Declared here, but nothing in these files splits on it.
+        /// Separates the records in the settings files that StorageUtil writes and reads.
         /// </summary>
         internal readonly static String GH_SplitStr = "|o;o|";
         internal readonly static String GH_NameTail = ":";
